@@ -99,8 +99,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                             ChannelType = eventFilterOption.ChannelType,
                             EventEndDateTime = eventFilterOption.EventEndDateTime,
                             AdapterName = eventFilterOption.AdapterName,
-                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.WifiLog),
-                            DataQueryType = ProviderDataQueryType.WifiLog
+                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.NetworkAssociationVistaOnward),
+                            DataQueryType = ProviderDataQueryType.NetworkAssociationVistaOnward
                         };
                     }
                     else if (eventFilterOption.ChannelType == EventFilterChannelEnum.Wired)
@@ -110,8 +110,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                             ChannelType = eventFilterOption.ChannelType,
                             EventEndDateTime = eventFilterOption.EventEndDateTime,
                             AdapterName = eventFilterOption.AdapterName,
-                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.LanLog),
-                            DataQueryType = ProviderDataQueryType.LanLog
+                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.NetworkConnectivityStateVistaOnward),
+                            DataQueryType = ProviderDataQueryType.NetworkConnectivityStateVistaOnward
                         };
                     }
                     else if (eventFilterOption.ChannelType == EventFilterChannelEnum.Vpn)
@@ -121,8 +121,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                             ChannelType = eventFilterOption.ChannelType,
                             EventEndDateTime = eventFilterOption.EventEndDateTime,
                             AdapterName = eventFilterOption.AdapterName,
-                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.VpnLog),
-                            DataQueryType = ProviderDataQueryType.VpnLog
+                            DataQuery = new ProviderDataQuery(eventFilterOption, ProviderDataQueryType.NetworkConnectionStatusVistaOnward),
+                            DataQueryType = ProviderDataQueryType.NetworkConnectionStatusVistaOnward
                         };
                     }
 

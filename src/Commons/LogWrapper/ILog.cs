@@ -1,0 +1,16 @@
+/*
+ * The program's logger.
+ */
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.LogWrapper
+{
+    public interface ILog
+    {
+        void Debug(string message);
+
+        void Info(string message);
+
+        void Warn(string message);
+
+        void Error(string message);
+    }
+}
