@@ -303,6 +303,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
 
                 _log?.Info($"Able to Deserialize NetworkError::Filters -> '{(filters?.Count ?? 0) > 0}'");
 
+                // Filters sharing a ChannelType all start at the mark stored before this run and
+                // end at the same time, which becomes their new mark.
+                var lastMarks = new Dictionary<EventFilterChannelEnum, DateTime>(_cachingPairs.Value);
+                var endDateTime = DateTime.Now;
                 foreach (var option in filters ?? Enumerable.Empty<EventFilterOptionV2>())
                 {
                     if (option == null)
@@ -315,14 +319,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                     // A channel type with no stored mark starts LookbackDays back; for example,
                     // LookbackDays 3 gives a window from now minus three days up to now. With a
                     // stored mark, the window starts where the previous one ended.
-                    if (!_cachingPairs.Value.TryGetValue(option.ChannelType, out DateTime eventLastRecoredDT))
+                    if (!lastMarks.TryGetValue(option.ChannelType, out DateTime eventLastRecoredDT))
                     {
                         _log?.Info(
                             $"No old cached data found for [{option.ChannelType}], using '{option.LookbackDays}' from config.json");
                         eventLastRecoredDT = DateTime.Now.AddDays(-1 * option.LookbackDays);
                     }
 
-                    var endDateTime = DateTime.Now;
                     _log?.Info($"[{option.ChannelType}] Using system datetime filter.\nStart DT :: {eventLastRecoredDT}.\nEnd DT :: {endDateTime}");
                     // Both bounds are converted to UTC and written in round-trip "o" format, the
                     // form the event log's SystemTime comparison uses. The leading space keeps the
@@ -340,8 +343,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                     option.Filter = filter;
                     option.EventEndDateTime = endDateTime;
                     // The mark advances in memory as soon as the query is built and is persisted
-                    // only by SaveLastRecoredEventDateTime. Filters sharing a ChannelType share
-                    // one mark, so the second filter's window starts at the first one's end time.
+                    // only by SaveLastRecoredEventDateTime.
                     _cachingPairs.Value[option.ChannelType] = endDateTime;
                     _log?.Info($"[{option.ChannelType}] -> Channel found :: [{option.ChannelName}] & filter query :: [{option.Filter}]");
                 }

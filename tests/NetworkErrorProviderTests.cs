@@ -21,6 +21,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Tests
     public class NetworkErrorProviderTests : IDisposable
     {
         private const string WifiChannel = "Microsoft-Windows-WLAN-AutoConfig/Operational";
+        private const string WifiDiagnosticChannel = "Microsoft-Windows-WLAN-AutoConfig/Diagnostic";
         private const string WiredChannel = "Microsoft-Windows-Wired-AutoConfig/Operational";
         private const string VpnChannel = "Application";
 
@@ -112,9 +113,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.Tests
             Assert.Equal(new[] { "Vpn", "Wifi", "Wired" }, marks.OrderBy(m => m));
 
             AddWifiEvent(DateTime.Now, ssid: "CafeGuest");
+            // The second Wi-Fi filter of the tests' config.json reads from the same mark.
+            AddEvent(WifiDiagnosticChannel, "Microsoft-Windows-WLAN-AutoConfig", 8002, 2, DateTime.Now, ("SSID", "HomeNet"));
             Thread.Sleep(50);
 
-            Assert.Equal("cee6c7bdd35eadd0ed04e704df62796613d951b5f16fa068279ce31cc3d451a8", Assert.Single(Run().Records).NetworkNameHash);
+            var records = Run().Records;
+            Assert.Equal(new[] { WifiDiagnosticChannel, WifiChannel }, records.Select(r => r.ChannelName).OrderBy(c => c));
+            Assert.Equal("cee6c7bdd35eadd0ed04e704df62796613d951b5f16fa068279ce31cc3d451a8", records.Single(r => r.ChannelName == WifiChannel).NetworkNameHash);
         }
 
         [Fact]
