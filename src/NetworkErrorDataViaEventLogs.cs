@@ -19,6 +19,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -167,11 +168,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                 var sb = new StringBuilder();
                 foreach (var pair in pairs ?? Enumerable.Empty<KeyValuePair<EventFilterChannelEnum, DateTime>>())
                 {
-                    // The DateTime uses its default string form for the current culture, which
-                    // DateTime.TryParse in GetEventLastRecoredDT reads back. That form drops
-                    // fractional seconds, so a restored mark can be up to a second earlier than
-                    // the cached one.
-                    sb.AppendLine($"{pair.Key}#{pair.Value}");
+                    // The DateTime is written in round-trip "o" form, which GetEventLastRecoredDT
+                    // reads back to the tick whatever the culture.
+                    sb.AppendLine($"{pair.Key}#{pair.Value:o}");
                     _log?.Debug($"last record save for [{pair.Key}#{pair.Value}]");
                 }
 
@@ -246,7 +245,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                         _log?.Info($"Key to parse -> {keystr}");
                         _log?.Info($"Value to parse -> {valuestr}");
                         if (!string.IsNullOrWhiteSpace(keystr) && Enum.TryParse(keystr, out EventFilterChannelEnum key) &&
-                            DateTime.TryParse(valuestr, out DateTime value))
+                            DateTime.TryParse(valuestr, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value))
                         {
                             result[key] = value;
                             _log?.Info($"Successfully convert into cached datetime key-value.\nKey :: {key}\nValue :: {value}");
