@@ -118,17 +118,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                         // builds at most one record.
                         while (q.MoveNext())
                         {
-                            var dateTime = q.ReadDateTime("DateTime");
-
-
                             var networkErrorDataClass = new NetworkErrorDataClass()
                             {
-                                DateTime = dateTime,
+                                DateTime = q.ReadDateTime("DateTime"),
                                 WinEventID = q.ReadUint("EventID"),
                                 ChannelName = q.ReadString("Channel")
                             };
-
-                            string rawEvents;
 
                             if (dataQuery.DataQueryType == ProviderDataQueryType.NetworkAssociationVistaOnward)
                             {
@@ -168,7 +163,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                             // fields it includes decide what counts as a repeat. For example, if
                             // two rows give the same string, the first is kept and the second is
                             // skipped.
-                            rawEvents = networkErrorDataClass?.ToString() ?? string.Empty;
+                            var rawEvents = networkErrorDataClass.ToString();
                             LOG.Debug($"Data collected :: {networkErrorDataClass}");
 
                             if (string.IsNullOrWhiteSpace(rawEvents))
