@@ -61,20 +61,34 @@ namespace System.Diagnostics.Eventing.Reader
 
     public class EventLogReader : IDisposable
     {
-        // XPath 1.0 cannot compare date text, so "@SystemTime > 'text'" compares both as numbers.
+        // XPath 1.0 cannot compare date text, so "@SystemTime > 'text'" compares both as numbers:
+        // first the dates, then the times of day, as one number of both would lose the fraction.
         private static readonly Regex SystemTimeComparison = new Regex(@"@SystemTime\s*(<=|>=|!=|<|>|=)\s*'([^']*)'");
+
+        private const string Date = "number(translate(substring(@SystemTime,1,10),'-',''))";
+
+        private const string Time = "number(translate(substring(@SystemTime,12),':Z',''))";
 
         private readonly IEnumerator<XElement> _events;
 
         public EventLogReader(EventLogQuery query)
         {
-            string filter = string.IsNullOrWhiteSpace(query.Query) ? "*" : SystemTimeComparison.Replace(query.Query,
-                "number(translate(@SystemTime,'-:TZ','')) $1 number(translate('$2','-:TZ',''))");
+            string filter = string.IsNullOrWhiteSpace(query.Query) ? "*" : SystemTimeComparison.Replace(query.Query, CompareSystemTime);
             var compiled = XPathExpression.Compile(filter);
             _events = EventLogSession.ReadEvents()
                 .Where(e => string.Equals(EventLogSession.Channel(e), query.Path, StringComparison.OrdinalIgnoreCase))
                 .Where(e => new XDocument(new XElement(e)).CreateNavigator().Select(compiled).MoveNext())
                 .ToList().GetEnumerator();
+        }
+
+        private static string CompareSystemTime(Match m)
+        {
+            string op = m.Groups[1].Value, text = m.Groups[2].Value;
+            string date = text.Substring(0, 10).Replace("-", ""), time = text.Substring(11).Replace(":", "").TrimEnd('Z');
+            string equal = $"{Date} = {date} and {Time} = {time}";
+            if (op == "=" || op == "!=")
+                return op == "=" ? $"({equal})" : $"not({equal})";
+            return $"({Date} {op[0]} {date} or {Date} = {date} and {Time} {op} {time})";
         }
 
         /// <summary>
