@@ -66,8 +66,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
             // empty list keeps the loop running. The call also advances the per-channel marks as a
             // side effect.
             List<EventFilterOptionV2> eventOptions = ReadFilterConfiguration() ?? new List<EventFilterOptionV2>();
-            _log?.Info($"EventFilterOption Item count :: {eventOptions?.Count ?? 0}");
-            foreach (var eventFilterOption in eventOptions ?? Enumerable.Empty<EventFilterOptionV2>())
+            _log?.Info($"EventFilterOption Item count :: {eventOptions.Count}");
+            foreach (var eventFilterOption in eventOptions)
             {
                 try
                 {
@@ -166,7 +166,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                 }
 
                 var sb = new StringBuilder();
-                foreach (var pair in pairs ?? Enumerable.Empty<KeyValuePair<EventFilterChannelEnum, DateTime>>())
+                foreach (var pair in pairs)
                 {
                     // The DateTime is written in round-trip "o" form, which GetEventLastRecoredDT
                     // reads back to the tick whatever the culture.
@@ -174,7 +174,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                     _log?.Debug($"last record save for [{pair.Key}#{pair.Value}]");
                 }
 
-                var valueToSave = sb.ToString() ?? string.Empty;
+                var valueToSave = sb.ToString();
 
                 if (string.IsNullOrWhiteSpace(valueToSave))
                 {
@@ -213,8 +213,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                 string storeCachedData = (_stateFile.ReadFile() ?? string.Empty).Trim();
                 _log?.Debug("Store Cached data -> [" + storeCachedData + "]");
                 var storeCachedDatapairs =
-                    storeCachedData.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries) ??
-                    new string[0];
+                    storeCachedData.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 _log?.Debug("Store Cached data per event count -> [" + storeCachedData + "]");
 
                 foreach (string pair in storeCachedDatapairs)
@@ -232,7 +231,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                         // DateTime.TryParse, so the line is skipped. A line without '#' has an
                         // empty value and is skipped the same way.
                         var pairKeyValues =
-                            pair.Split("#".ToCharArray(), StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
+                            pair.Split("#".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                         var keystr = pairKeyValues.ElementAtOrDefault(0) ?? string.Empty;
                         if (string.IsNullOrWhiteSpace(keystr))
@@ -244,7 +243,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                         string valuestr = (pairKeyValues.ElementAtOrDefault(1) ?? string.Empty).Trim();
                         _log?.Info($"Key to parse -> {keystr}");
                         _log?.Info($"Value to parse -> {valuestr}");
-                        if (!string.IsNullOrWhiteSpace(keystr) && Enum.TryParse(keystr, out EventFilterChannelEnum key) &&
+                        if (Enum.TryParse(keystr, out EventFilterChannelEnum key) &&
                             DateTime.TryParse(valuestr, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value))
                         {
                             result[key] = value;

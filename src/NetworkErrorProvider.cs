@@ -45,7 +45,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                 // A null result becomes an empty array, so the loop below simply runs zero times.
                 var data = this.ExtractNetworkErrorData(new NetworkErrorDataViaEventLogs(LOG, this, providerStateFile)) ?? new NetworkErrorDataClass[0];
 
-                foreach (var d in data ?? Enumerable.Empty<NetworkErrorDataClass>())
+                foreach (var d in data)
                 {
                     // Each Collect call has its own try, so one failing record is logged and
                     // skipped while the remaining records are still collected.
@@ -82,7 +82,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
             try
             {
                 var dataQueryList = instance?.GetNetworkErrorProviderDataQuery() ?? new List<NetworkErrorProviderDataQuery>();
-                LOG.Info($"NetworkErrorProviderDataQuery count :: {dataQueryList?.Count ?? 0}");
+                LOG.Info($"NetworkErrorProviderDataQuery count :: {dataQueryList.Count}");
 
                 // With no queries the method returns an empty list, but the finally block still
                 // calls SaveLastRecoredEventDateTime.
@@ -212,7 +212,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
                     LOG.Info("Unable to data saved successfully");
             }
 
-            return tempNetErrEvents ?? new List<NetworkErrorDataClass>();
+            return tempNetErrEvents;
         }
     }
 }
