@@ -111,18 +111,18 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
         }
 
 
-        protected bool Equals(NetworkErrorDataClass @class)
+        protected bool Equals(NetworkErrorDataClass other)
         {
-            return WinEventID == @class.WinEventID
-                && Description == @class.Description
-                && AdapterName == @class.AdapterName
-                && ConnectionMode == @class.ConnectionMode
-                && NetworkName == @class.NetworkName
-                && NetworkNameHash == @class.NetworkNameHash
-                && BSSType == @class.BSSType
-                && Reason == @class.Reason
-                && RSSI == @class.RSSI
-                && ChannelName == @class.ChannelName;
+            return WinEventID == other.WinEventID
+                && Description == other.Description
+                && AdapterName == other.AdapterName
+                && ConnectionMode == other.ConnectionMode
+                && NetworkName == other.NetworkName
+                && NetworkNameHash == other.NetworkNameHash
+                && BSSType == other.BSSType
+                && Reason == other.Reason
+                && RSSI == other.RSSI
+                && ChannelName == other.ChannelName;
         }
 
         /// <summary>

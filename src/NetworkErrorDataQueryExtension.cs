@@ -77,18 +77,18 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.NetworkError
             return GetValue<string>(dataQuery, "ConnectionMode");
         }
 
-        private static T GetValue<T>(ProviderDataQuery dataQuery, params string[] key)
+        private static T GetValue<T>(ProviderDataQuery dataQuery, params string[] keys)
         {
             T result = default;
             try
             {
-                foreach (var s in key)
+                foreach (var key in keys)
                 {
                     try
                     {
-                        if (string.IsNullOrWhiteSpace(s))
+                        if (string.IsNullOrWhiteSpace(key))
                             continue;
-                        var extractedText = dataQuery.ReadString(s);
+                        var extractedText = dataQuery.ReadString(key);
                         if (!string.IsNullOrWhiteSpace(extractedText))
                         {
                             // A conversion error here is caught by the inner handler, so the loop
