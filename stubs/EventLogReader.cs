@@ -65,9 +65,9 @@ namespace System.Diagnostics.Eventing.Reader
         // first the dates, then the times of day, as one number of both would lose the fraction.
         private static readonly Regex SystemTimeComparison = new Regex(@"@SystemTime\s*(<=|>=|!=|<|>|=)\s*'([^']*)'");
 
-        private const string Date = "number(translate(substring(@SystemTime,1,10),'-',''))";
+        private const string EventDate = "number(translate(substring(@SystemTime,1,10),'-',''))";
 
-        private const string Time = "number(translate(substring(@SystemTime,12),':Z',''))";
+        private const string EventTime = "number(translate(substring(@SystemTime,12),':Z',''))";
 
         private readonly IEnumerator<XElement> _events;
 
@@ -85,10 +85,12 @@ namespace System.Diagnostics.Eventing.Reader
         {
             string op = m.Groups[1].Value, text = m.Groups[2].Value;
             string date = text.Substring(0, 10).Replace("-", ""), time = text.Substring(11).Replace(":", "").TrimEnd('Z');
-            string equal = $"{Date} = {date} and {Time} = {time}";
-            if (op == "=" || op == "!=")
-                return op == "=" ? $"({equal})" : $"not({equal})";
-            return $"({Date} {op[0]} {date} or {Date} = {date} and {Time} {op} {time})";
+            string equal = $"{EventDate} = {date} and {EventTime} = {time}";
+            if (op == "=")
+                return $"({equal})";
+            if (op == "!=")
+                return $"not({equal})";
+            return $"({EventDate} {op[0]} {date} or {EventDate} = {date} and {EventTime} {op} {time})";
         }
 
         /// <summary>
